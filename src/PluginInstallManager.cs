@@ -1251,7 +1251,7 @@ namespace Suitcase
 			return false;
 		}
 
-		private static string GetAdobeCommonPanelsFolderPath(string adobePath)
+		internal static string GetAdobeCommonPanelsFolderPath(string adobePath)
 		{
 			// On a 64-bit OS this uses Common Files (x86), so both 32- and 64-bit systems resolve
 			// to the same 32-bit common folder.
