@@ -71,10 +71,10 @@ namespace PluginInstaller.Tests
 
     public string PackagedPlugIn(string name) { return Path.Combine(App, "Plug-ins", name); }
 
-    /// <summary>A .zxp in Plug-ins/ whose CSXS/manifest.xml names the bundle and its version.</summary>
-    public void Panel(string bundleName, string version, string name = "panel.zxp")
+    /// <summary>Plug-ins/panel.zxp, whose CSXS/manifest.xml names the bundle and its version.</summary>
+    public void Panel(string bundleName, string version)
     {
-      using (var zxp = ZipFile.Open(PackagedPlugIn(name), ZipArchiveMode.Create))
+      using (var zxp = ZipFile.Open(PackagedPlugIn("panel.zxp"), ZipArchiveMode.Create))
       using (var writer = new StreamWriter(zxp.CreateEntry("CSXS/manifest.xml").Open()))
       {
         writer.Write("<ExtensionManifest ExtensionBundleName=\"" + bundleName + "\" ExtensionBundleVersion=\"" + version + "\" />");

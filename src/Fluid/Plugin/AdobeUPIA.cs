@@ -174,7 +174,7 @@ namespace Fluid.Plugin
     {
       string output;
       WasCreativeCloudNotSignedIn = RunAgent(out output, "/list", "all") != 0
-        && AgentStatus(output) == kCreativeCloudNotSignedInStatus;
+        && Regex.IsMatch(output, @"status\s*=\s*" + kCreativeCloudNotSignedInStatus + @"\b");
     }
 
     public static IEnumerable<string> GetLegacyCepFolderPaths(string baseName)
@@ -272,12 +272,6 @@ namespace Fluid.Plugin
         Logger.Instance.WriteLine("UPIA {0} could not run: {1}", args[0], e.Message);
         return -1;
       }
-    }
-
-    private static int? AgentStatus(string output)
-    {
-      Match status = Regex.Match(output, @"status\s*=\s*(-\d+)");
-      return status.Success ? int.Parse(status.Groups[1].Value) : (int?)null;
     }
 
     /// <summary>
