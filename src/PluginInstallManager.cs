@@ -719,7 +719,7 @@ namespace Suitcase
 		}
 
 		// this should probably be pushed to manifest, but we'd have to update all plugins
-		public string getAppRoot(string pathToExe, string pluginName) {
+		public static string getAppRoot(string pathToExe, string pluginName) {
 			
 			if (pathToExe == null) {
 				return null;
@@ -900,15 +900,25 @@ namespace Suitcase
 					foreach (var p in query) {
 						HostAppInstance app = null;
 						if (p.Path != null && installedApps.TryGetValue(p.Path.ToLower(), out app)) {
-							Process process = Process.GetProcessById(p.ID);
-							if (process != null) {
-								app.IsRunning = true;
-								// Running processes are tracked so the Exited handler can clear
-								// IsRunning; a process still present at a later refresh has the
-								// handler added once more.
-								runningHostApps[process] = app;
-								process.EnableRaisingEvents = true;
-								process.Exited += HostAppProcess_Exited;
+							// A process that exits or denies access while it is looked up is
+							// skipped, and the hosts after it are still flagged.
+							try {
+								// The Exited handler runs on another thread, so the dictionary is
+								// locked; a process already tracked is reused and hooked once.
+								lock (runningHostApps) {
+									Process process = runningHostApps.Keys.FirstOrDefault(tracked => tracked.Id == p.ID) ?? Process.GetProcessById(p.ID);
+									if (process != null) {
+										app.IsRunning = true;
+										// Running processes are tracked so the Exited handler can clear
+										// IsRunning.
+										runningHostApps[process] = app;
+										process.EnableRaisingEvents = true;
+										process.Exited -= HostAppProcess_Exited;
+										process.Exited += HostAppProcess_Exited;
+									}
+								}
+							}
+							catch (Exception) {
 							}
 						}
 					}
@@ -922,10 +932,12 @@ namespace Suitcase
 		{
 			Process process = sender as Process;
 			HostAppInstance instance = null;
-			if (process != null && runningHostApps.TryGetValue(process, out instance)) {
-				instance.IsRunning = false;
-				process.Exited -= HostAppProcess_Exited;
-				runningHostApps.Remove(process);
+			lock (runningHostApps) {
+				if (process != null && runningHostApps.TryGetValue(process, out instance)) {
+					instance.IsRunning = false;
+					process.Exited -= HostAppProcess_Exited;
+					runningHostApps.Remove(process);
+				}
 			}
 		}
 
@@ -972,7 +984,7 @@ namespace Suitcase
 
 			// if the path references the executable directly, as some 2017 builds do (this change occurred between RCs)
 			// just return that path
-			if (File.Exists(cleanVal) && Instance.getAppRoot(cleanVal, pluginName) != null) {
+			if (File.Exists(cleanVal) && getAppRoot(cleanVal, pluginName) != null) {
 				hostAppPathFromReg = cleanVal;
 			}
 			else if (Directory.Exists(cleanVal)) {
@@ -1056,9 +1068,9 @@ namespace Suitcase
 						IWshRuntimeLibrary.IWshShortcut shortCut = WshShell.CreateShortcut(hostAppSymlinkFullPath) as IWshRuntimeLibrary.IWshShortcut;
 						if (shortCut != null && !string.IsNullOrEmpty(shortCut.TargetPath) && File.Exists(shortCut.TargetPath)) {
 							string exeName = Path.GetFileName(shortCut.TargetPath);
-							// An ordinal, case-sensitive match against the file name of the
+							// An ordinal match, ignoring case, against the file name of the
 							// shortcut target.
-							if (hostAppExeName == exeName) { // exe on file system could be an upper/lower case mix and still points to the requested app
+							if (string.Equals(hostAppExeName, exeName, StringComparison.OrdinalIgnoreCase)) { // exe on file system could be an upper/lower case mix and still points to the requested app
 								hostAppPath = shortCut.TargetPath;
 							}
 						}
@@ -1095,8 +1107,8 @@ namespace Suitcase
 				if (status == Win32Errors.ERROR_SUCCESS) {
 					if (type == RegistryValueTypes.REG_SZ) {
 						// len is in bytes and UTF-16 uses 2 per character, so a 20-byte value
-						// gives 10 characters, which can include the trailing null.
-						strValue = Encoding.Unicode.GetString(buff, 0, len);
+						// gives 10 characters; the trailing null that a value can carry is dropped.
+						strValue = Encoding.Unicode.GetString(buff, 0, len).TrimEnd('\0');
 					}
 				}
 			}

@@ -41,8 +41,10 @@ namespace Suitcase
         // blocks until it exits, and any failure to start it is swallowed.
         if (RegistryUtils.PermissionsNeedReset())
         {
-          Process process = Process.Start("RegPermissions.exe");
-          process.WaitForExit();
+          using (Process process = Process.Start("RegPermissions.exe"))
+          {
+            process.WaitForExit();
+          }
         }
       }
       catch (Exception)

@@ -19,10 +19,17 @@ namespace IWshRuntimeLibrary
   public interface IWshShortcut
   {
     /// <summary>
-    /// DispId values must match the COM interface, because calls are dispatched by these ids.
+    /// DispId values must match the COM interface. Calls go through the vtable, so each member
+    /// must also sit in its own slot.
     /// </summary>
     [DispId(0)]
     string FullName { [return: MarshalAs(UnmanagedType.BStr)][MethodImpl(MethodImplOptions.InternalCall)][DispId(0)]get; }
+
+    /// <summary>
+    /// Keeps the nine vtable slots of Arguments, Description, Hotkey, IconLocation and RelativePath,
+    /// which lie between FullName and TargetPath, so TargetPath is called through its own slot.
+    /// </summary>
+    void _VtblGap1_9();
 
     [DispId(1005)]
     string TargetPath { 

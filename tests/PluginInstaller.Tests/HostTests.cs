@@ -10,13 +10,14 @@ namespace PluginInstaller.Tests
     private const string AppPaths = @"HKEY_LOCAL_MACHINE\\SOFTWARE\\Microsoft\\Windows\\CurrentVersion\\App Paths\\photoshop.exe";
 
     [Theory]
-    [InlineData("\"{0}\"")]
-    [InlineData("\"{0}\" \"%1\"")]
-    public void ARegKeyHintFindsTheHostFromTheKeysDefaultValue(string value)
+    [InlineData("\"{0}\"", "photoshop.exe")]
+    [InlineData("\"{0}\" \"%1\"", "photoshop.exe")]
+    [InlineData("\"{0}\"", "Photoshop.exe")]
+    public void ARegKeyHintFindsTheHostFromTheKeysDefaultValue(string value, string exeOnDisk)
     {
       using (var box = new Sandbox())
       {
-        string exe = box.Host("b/adobe photoshop 2024");
+        string exe = box.Host("b/adobe photoshop 2024", name: exeOnDisk);
         box.Registry(AppPaths.Replace(@"\\", @"\"), string.Format(value, exe));
 
         var json = box.Run("list", Photoshop(Instance("Adobe Photoshop 2024", Artifact("a.8bf"), hints: Hint("regKey", AppPaths))));

@@ -36,10 +36,10 @@ namespace PluginInstaller.Tests
     /// <summary>A host's folder under hosts/ (its plug-in folder with a name).</summary>
     public string HostPath(string folder, string name = "") { return Path.Combine(Root, "hosts", folder, name); }
 
-    /// <summary>Lays a placeholder photoshop.exe (or a copy of another file) in a host's folder.</summary>
-    public string Host(string folder, string copyOf = null)
+    /// <summary>Lays a placeholder photoshop.exe (or a copy of another file, or another name) in a host's folder.</summary>
+    public string Host(string folder, string copyOf = null, string name = "photoshop.exe")
     {
-      string exe = HostPath(folder, "photoshop.exe");
+      string exe = HostPath(folder, name);
       Directory.CreateDirectory(Path.GetDirectoryName(exe));
       if (copyOf == null) File.WriteAllText(exe, "host"); else File.Copy(copyOf, exe);
       return exe;
