@@ -951,10 +951,10 @@ namespace Suitcase
 			if (regHive == RegistryConstants.HKEY_LOCAL_MACHINE) {
 				// Drops the hive name and the backslash after it. For example
 				// "HKEY_LOCAL_MACHINE\SOFTWARE\X" becomes "SOFTWARE\X".
-				subKey = fullRegKeyName.Substring("HKEY_LOCAL_MACHINE".Length + 1);
+				subKey = fullRegKeyName.Substring(Constants.RegKeyHives.HKLM.Length + 1);
 			}
 			else if (regHive == RegistryConstants.HKEY_CLASSES_ROOT) {
-				subKey = fullRegKeyName.Substring("HKEY_CLASSES_ROOT".Length + 1);
+				subKey = fullRegKeyName.Substring(Constants.RegKeyHives.HKCR.Length + 1);
 			}
 
 			// WOW64_32KEY opens the 32-bit registry view.
@@ -1004,11 +1004,11 @@ namespace Suitcase
 				string regValue = string.Empty;
 				string regKey = searchInfo.Value;
 				
-				if (regKey.StartsWith("HKEY_CLASSES_ROOT")) {
+				if (regKey.StartsWith(Constants.RegKeyHives.HKCR)) {
 					regValue = ReadRegValue(RegistryConstants.HKEY_CLASSES_ROOT, regKey);
 				}
 
-				if (regKey.StartsWith("HKEY_LOCAL_MACHINE")) {
+				if (regKey.StartsWith(Constants.RegKeyHives.HKLM)) {
 					regValue = ReadRegValue(RegistryConstants.HKEY_LOCAL_MACHINE, regKey);
 				}
 				
@@ -1030,7 +1030,7 @@ namespace Suitcase
 			string programFilesDir = string.Empty;
 			try {
 				if (Environment.Is64BitOperatingSystem && !force32) {
-					programFilesDir = Environment.GetEnvironmentVariable("ProgramW6432");
+					programFilesDir = Environment.GetEnvironmentVariable(Constants.PathVariables.PROGRAMW6432);
 				}
 				else {
 					programFilesDir = Environment.GetFolderPath(Environment.SpecialFolder.ProgramFiles);
@@ -1130,7 +1130,7 @@ namespace Suitcase
 			// Cloud signed out, even if every file step worked.
 			resultsBody["succeeded"] = false;
 			resultsBody["errorCode"] = "CREATIVE_CLOUD_NOT_SIGNED_IN";
-			resultsBody["adobeStatus"] = -631;
+			resultsBody["adobeStatus"] = AdobeUPIA.kCreativeCloudNotSignedInStatus;
 		}
 
 		private static bool GetIsPluginInstalled(HostAppInstance instance)
@@ -1294,15 +1294,15 @@ namespace Suitcase
 					break;
 				case PluginArtifact.DestinationType.AdobeCommonPanelsFolder:
 					installLocation = Path.Combine(
-						GetAdobeCommonPanelsFolderPath("Adobe\\CEP\\extensions"), artifact.Name);
+						GetAdobeCommonPanelsFolderPath(Constants.PathVariables.AdobePanelFolder), artifact.Name);
 					break;
 				case PluginArtifact.DestinationType.AdobeCS6PanelsFolder:
 					installLocation = Path.Combine(
-						GetAdobeCommonPanelsFolderPath("Adobe\\CS6ServiceManager\\extensions"), artifact.Name);
+						GetAdobeCommonPanelsFolderPath(Constants.PathVariables.AdobeCS6PanelFolder), artifact.Name);
 					break;
 				case PluginArtifact.DestinationType.AdobeUPIA:
 					installLocation = Path.Combine(
-						GetAdobeCommonPanelsFolderPath("Adobe\\CEP\\extensions"),
+						GetAdobeCommonPanelsFolderPath(Constants.PathVariables.AdobePanelFolder),
 						GetLegacyCepBaseName(artifact));
 					break;
 				}

@@ -97,7 +97,7 @@ namespace Suitcase.DataObjects
     public static class RegKeyHives
     {
       /// <summary>
-      /// Full hive names, presumably matched against the start of registry key strings.
+      /// Full hive names, matched against the start of a regKey hint's value.
       /// </summary>
       public const string HKCR = "HKEY_CLASSES_ROOT";
       public const string HKLM = "HKEY_LOCAL_MACHINE";

@@ -17,7 +17,7 @@ namespace Fluid.Plugin
   /// </summary>
   public static class AdobeUPIA
   {
-    private const int kCreativeCloudNotSignedInStatus = -631;
+    internal const int kCreativeCloudNotSignedInStatus = -631;
 
     // Extension name to version, as the agent last listed them and as changed since.
     private static Dictionary<string, string> installedPanels;
