@@ -719,19 +719,19 @@ namespace Suitcase
 		}
 
 		// this should probably be pushed to manifest, but we'd have to update all plugins
-		public static string getAppRoot(string pathToExe, string pluginName) {
+		public static string getAppRoot(string pathToExe, string displayName) {
 			
 			if (pathToExe == null) {
 				return null;
 			}
 			
 			// Find a known substring
-			int start = pathToExe.ToLower().IndexOf(pluginName.ToLower());
+			int start = pathToExe.ToLower().IndexOf(displayName.ToLower());
 			if (start < 0) {
 				return null;
 			}
 			
-			int end = start + pluginName.Length;
+			int end = start + displayName.Length;
 			
 			// truncate the rest of the path, not relevant:
 			return pathToExe.Substring(0, end);
@@ -971,7 +971,7 @@ namespace Suitcase
 			return regValue;
 		}
 
-		static string GetPathFromRegValue(string regValue, string hostAppExeName, string pluginName)
+		static string GetPathFromRegValue(string regValue, string hostAppExeName, string displayName)
 		{
 			string hostAppPathFromReg = string.Empty;
 			string cleanVal = regValue.Trim(new char[] { '"' });
@@ -984,7 +984,7 @@ namespace Suitcase
 
 			// if the path references the executable directly, as some 2017 builds do (this change occurred between RCs)
 			// just return that path
-			if (File.Exists(cleanVal) && getAppRoot(cleanVal, pluginName) != null) {
+			if (File.Exists(cleanVal) && getAppRoot(cleanVal, displayName) != null) {
 				hostAppPathFromReg = cleanVal;
 			}
 			else if (Directory.Exists(cleanVal)) {
