@@ -1135,7 +1135,6 @@ namespace Suitcase
 
 		private static bool GetIsPluginInstalled(HostAppInstance instance)
 		{
-			bool hostPluginsFolderExists = false;
 			bool isPluginInstalled = false;
 
 			// First make sure the host app pluign folder exists

@@ -1,11 +1,3 @@
-using IWshRuntimeLibrary;
-using Microsoft.Win32;
-using Newtonsoft.Json;
-using Newtonsoft.Json.Linq;
-using Suitcase.Utils;
-using System.IO.Compression;
-using System.Windows.Forms;
-
 namespace Suitcase.DataObjects
 {
   /// <summary>
