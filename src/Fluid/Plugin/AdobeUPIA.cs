@@ -22,7 +22,6 @@ namespace Fluid.Plugin
     // Extension name to version, as the agent last listed them and as changed since.
     private static Dictionary<string, string> installedPanels;
     private static bool lastListReadSucceeded;
-    private static bool batchOpen;
     private static bool needsPanelReconcile;
 
     public static bool WasCreativeCloudNotSignedIn { get; private set; }
@@ -65,7 +64,6 @@ namespace Fluid.Plugin
 
     public static void BeginBatchListRefresh(bool refreshNow)
     {
-      batchOpen = true;
       if (refreshNow)
       {
         ReadInstalledList();
@@ -74,7 +72,6 @@ namespace Fluid.Plugin
 
     public static bool EndBatchListRefresh()
     {
-      batchOpen = false;
       return ReadInstalledList() || AgentPath == null;
     }
 
@@ -207,11 +204,12 @@ namespace Fluid.Plugin
     }
 
     /// <summary>
-    /// The installed list, read when first needed and kept while a batch is open.
+    /// The installed list, read when first needed and kept up to date by installs and removals;
+    /// a batch reads it again at its end, and at its start when asked.
     /// </summary>
     private static Dictionary<string, string> InstalledList()
     {
-      if (installedPanels == null || !batchOpen)
+      if (installedPanels == null)
       {
         ReadInstalledList();
       }
